@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using Launcher.HelpClasses.Utilities;
 using MessageBox = System.Windows.MessageBox;
-using Launcher.HelpClasses.UI;
 using System.Text.RegularExpressions;
 
 namespace Launcher

@@ -139,12 +139,18 @@ namespace Launcher
 
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
+            if (!double.TryParse(SpeedValue.Text, out double speedValue))
+            {
+                MessageBox.Show("The download speed limit must be a number!", "Speed limit error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
             Properties.Settings.Default.IsAutoLogin = Autologin.IsChecked.GetValueOrDefault();
             Properties.Settings.Default.Login = Login.Text;
             Properties.Settings.Default.Password = Password.Password;
             Properties.Settings.Default.ProgressBarType = ProgressType.SelectedIndex;
             Properties.Settings.Default.GameFolder = Folder.Text;
-            Properties.Settings.Default.DownloadSpeedLimit = (long)(Convert.ToDouble(SpeedValue.Text) * Math.Pow(1024, SpeedType.SelectedIndex + 1));
+            Properties.Settings.Default.DownloadSpeedLimit = (long)(speedValue * Math.Pow(1024, SpeedType.SelectedIndex + 1));
             Properties.Settings.Default.Save();
 
             if (Owner is MainWindow mainWindow && mainWindow.AnyDownloads) // Use "is" pattern matching to check for null and type
@@ -210,22 +216,27 @@ namespace Launcher
                 {
                     int totalFiles = patchFiles.Count;
                     int currentFileIndex = 1;
+                    long doneBytes = 0;
 
                     foreach (var patch in patchFiles)
                     {
-                        string destinationPath = Path.Combine(dataFolder, patch.Key);
-
                         System.Net.WebRequest request = System.Net.WebRequest.Create(patch.Value);
                         request.Method = "HEAD";
                         using (System.Net.WebResponse response = await request.GetResponseAsync())
                         {
                             totalBytes += response.ContentLength;
                         }
+                    }
+
+                    foreach (var patch in patchFiles)
+                    {
+                        string destinationPath = Path.Combine(dataFolder, patch.Key);
+
                         client.DownloadProgressChanged += (s, ev) =>
                         {
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
-                                totalReceived = totalBytes * (currentFileIndex - 1) / totalFiles + ev.BytesReceived;
+                                totalReceived = doneBytes + ev.BytesReceived;
                                 double percentage = (double)totalReceived / totalBytes * 100;
                                 double fileProgress = (double)ev.BytesReceived / ev.TotalBytesToReceive * 100;
 
@@ -243,6 +254,7 @@ namespace Launcher
                         };
 
                         await client.DownloadFileTaskAsync(new Uri(patch.Value), destinationPath);
+                        doneBytes += new FileInfo(destinationPath).Length;
                         currentFileIndex++;
                     }
                 }
@@ -374,39 +386,49 @@ namespace Launcher
             int totalAddons = selectedAddons.Count;
             int currentIndex = 0;
             
-            foreach (var addon in selectedAddons)
+            try
             {
-                string destinationFolder = addon.IsCoreFile ? Properties.Settings.Default.GameFolder : addonsFolderPath;
-                Directory.CreateDirectory(destinationFolder);
-
-                string destinationZip = Path.Combine(destinationFolder, addon.Name + ".zip");
-                mainWindow.labelprogress.Content = $"Downloading {addon.Name} ({currentIndex + 1}/{totalAddons})...";
-                using (var client = new System.Net.WebClient())
+                foreach (var addon in selectedAddons)
                 {
-                    client.DownloadProgressChanged += (s, ev) =>
-                    {
-                        mainWindow.progress.Value = ev.ProgressPercentage;
-                    };
+                    string destinationFolder = addon.IsCoreFile ? Properties.Settings.Default.GameFolder : addonsFolderPath;
+                    Directory.CreateDirectory(destinationFolder);
 
-                    await client.DownloadFileTaskAsync(new Uri(addon.Url), destinationZip);
+                    string destinationZip = Path.Combine(destinationFolder, addon.Name + ".zip");
+                    mainWindow.labelprogress.Content = $"Downloading {addon.Name} ({currentIndex + 1}/{totalAddons})...";
+                    using (var client = new System.Net.WebClient())
+                    {
+                        client.DownloadProgressChanged += (s, ev) =>
+                        {
+                            mainWindow.progress.Value = ev.ProgressPercentage;
+                        };
+
+                        await client.DownloadFileTaskAsync(new Uri(addon.Url), destinationZip);
+                    }
+
+                    System.IO.Compression.ZipFile.ExtractToDirectory(destinationZip, destinationFolder);
+                    File.Delete(destinationZip);
+
+                    addon.IsInstalled = true;
+                    addon.IsSelected = true;
+                    currentIndex++;
                 }
 
-                System.IO.Compression.ZipFile.ExtractToDirectory(destinationZip, destinationFolder);
-                File.Delete(destinationZip);
-
-                addon.IsInstalled = true;
-                addon.IsSelected = true;
-                currentIndex++;
+                mainWindow.labelmsg.Content = "All selected addons have been downloaded and applied!";
+                mainWindow.labelprogress.Content = "Download complete.";
+                mainWindow.progress.Value = 100;
             }
-
-            mainWindow.labelmsg.Content = "All selected addons have been downloaded and applied!";
-            mainWindow.labelprogress.Content = "Download complete.";
-            mainWindow.progress.Value = 100;
-            mainWindow.btn_play.IsEnabled = true;
-            mainWindow.btn_play.Opacity = 1;
-            mainWindow.DownloadBar.Visibility = Visibility.Hidden;
-            mainWindow.progress.Value = 0;
-            mainWindow.labelprogress.Content = "";
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error downloading addons: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                mainWindow.btn_play.IsEnabled = true;
+                mainWindow.btn_play.Opacity = 1;
+                mainWindow.DownloadBar.Visibility = Visibility.Hidden;
+                mainWindow.progress.Value = 0;
+                mainWindow.labelprogress.Content = "";
+            }
 
             RefreshAddonsList_Click(null, null);
         }
@@ -437,7 +459,7 @@ namespace Launcher
 
             if (!addon.IsCoreFile)
             {
-                string oldAddonFolder = Path.Combine(destinationFolder, addon.Name);
+                string oldAddonFolder = Path.Combine(destinationFolder, Path.GetFileNameWithoutExtension(addon.Url));
                 if (Directory.Exists(oldAddonFolder))
                 {
                     try
@@ -488,10 +510,9 @@ namespace Launcher
             string addonsFolder = Path.Combine(Properties.Settings.Default.GameFolder, "Interface", "AddOns");
             if (Directory.Exists(addonsFolder))
             {
-                var installedFolders = Directory.GetDirectories(addonsFolder).Select(Path.GetFileName).ToList();
                 foreach (var addon in availableAddons)
                 {
-                    if (installedFolders.Contains(addon.Name))
+                    if (Directory.Exists(Path.Combine(addon.IsCoreFile ? Properties.Settings.Default.GameFolder : addonsFolder, Path.GetFileNameWithoutExtension(addon.Url))))
                     {
                         addon.IsInstalled = true;
                         addon.IsSelected = true;

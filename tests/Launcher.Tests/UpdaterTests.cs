@@ -15,7 +15,7 @@ namespace Launcher.Tests
         [InlineData(2048, 2)]
         public void DetectSize_ReadsBackTheSavedSpeedLimit(double value, int speedType)
         {
-            long saved = (long)(Convert.ToDouble(value.ToString()) * Math.Pow(1024, speedType + 1));
+            long saved = (long)(double.Parse(value.ToString()) * Math.Pow(1024, speedType + 1));
 
             string shown = Updater.DetectSize(saved, out int type);
 

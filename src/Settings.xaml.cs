@@ -315,7 +315,7 @@ namespace Launcher
             }
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void BrowseFolder_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new System.Windows.Forms.FolderBrowserDialog()
             {
@@ -329,8 +329,7 @@ namespace Launcher
 
             if (File.Exists(Path.Combine(dialog.SelectedPath, "Wow.exe")))
             {
-                var gameFolder = dialog.SelectedPath;
-                Folder.Text = gameFolder;
+                Folder.Text = dialog.SelectedPath;
             }
             else
             {

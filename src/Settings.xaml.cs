@@ -23,16 +23,16 @@ namespace Launcher
         {
             InitializeComponent();
 
-            var stream1 = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/wow.cur"))?.Stream
+            var defaultCursorStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/wow.cur"))?.Stream
                           ?? throw new NullReferenceException("Resource not found wow.cur");
-            var stream2 = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/WOW-ESCRIVIR.cur"))?.Stream
+            var textCursorStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/WOW-ESCRIVIR.cur"))?.Stream
                           ?? throw new NullReferenceException("Resource not found WOW-ESCRIVIR.cur");
-            var stream3 = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/WOW-ENLACE-CURSOR.cur"))?.Stream
+            var linkCursorStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/img/cursors/WOW-ENLACE-CURSOR.cur"))?.Stream
                           ?? throw new NullReferenceException("Resource not found WOW-ENLACE-CURSOR.cur");
 
-            MainGrid.Cursor = new Cursor(stream1);
-            version.Cursor = new Cursor(stream3);
-            NewsBox.Cursor = new Cursor(stream2);
+            MainGrid.Cursor = new Cursor(defaultCursorStream);
+            version.Cursor = new Cursor(linkCursorStream);
+            NewsBox.Cursor = new Cursor(textCursorStream);
 
         }
 

@@ -11,8 +11,8 @@ namespace Launcher
     public partial class MainWindow : Window
     {
         public bool AnyDownloads;
-        public long CurrentBytes2;
-        public long CurrentFileBytes2;
+        public long CurrentBytes;
+        public long CurrentFileBytes;
         public Stopwatch StopWatch = new Stopwatch();
 
         public MainWindow()
@@ -39,7 +39,7 @@ namespace Launcher
             Process.Start(new ProcessStartInfo(wowPath) { WorkingDirectory = gameFolder });
         }
 
-        public void DPatches()
+        public void DeletePatches()
         {
             string dataFolder = Path.Combine(Properties.Settings.Default.GameFolder, "data");
             int deletedCount = 0;

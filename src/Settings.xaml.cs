@@ -153,10 +153,10 @@ namespace Launcher
             Properties.Settings.Default.DownloadSpeedLimit = (long)(speedValue * Math.Pow(1024, SpeedType.SelectedIndex + 1));
             Properties.Settings.Default.Save();
 
-            if (Owner is MainWindow mainWindow && mainWindow.AnyDownloads) // Use "is" pattern matching to check for null and type
+            if (Owner is MainWindow mainWindow && mainWindow.AnyDownloads)
             {
-                mainWindow.CurrentBytes2 = 0;
-                mainWindow.CurrentFileBytes2 = 0;
+                mainWindow.CurrentBytes = 0;
+                mainWindow.CurrentFileBytes = 0;
                 mainWindow.StopWatch.Stop();
                 mainWindow.StopWatch.Reset();
                 mainWindow.StopWatch.Start();
@@ -348,7 +348,7 @@ namespace Launcher
             {
                 if (Owner is MainWindow mainWindow)
                 {
-                    mainWindow.DPatches();
+                    mainWindow.DeletePatches();
                 }
             }
         }
